@@ -3,7 +3,7 @@ namespace ELRETRA.Software.Common.DataAccess
     using System;
     using System.Data;
     using System.Data.SqlClient;
-    using MySql.Data.MySqlClient;
+    using global::MySql.Data.MySqlClient;
     using System.Data.OracleClient;
 
     /// <summary>

@@ -45,7 +45,7 @@ namespace ELRETRA.Software.Common.DataAccess
                     strValue = " ";
                 }
 
-                return new OracleParameter(OracleServer.conParameterPrefix + parameterName, OracleType.NVarChar, strValue.Length) { Value = parameterValue };
+                return new OracleParameter(OracleServer.conParameterPrefix + parameterName, OracleType.NVarChar, strValue.Length) { Value = parameterValue, Size = strValue.Length };
             }
             else
             {

@@ -2,7 +2,7 @@ namespace ELRETRA.Software.Common.DataAccess
 {
     using System.Data;
     using System.Data.SqlClient;
-    using MySql.Data.MySqlClient;
+    using global::MySql.Data.MySqlClient;
     using System.Data.OracleClient;
     using ELRETRA.Software.Common.Tool;
     /// <summary>
