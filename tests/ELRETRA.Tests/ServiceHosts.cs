@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
+using System.Threading;
 using System.Threading.Tasks;
 using ELRETRA.WcfServices.Service.Interface;
 using Xunit;
@@ -14,7 +15,15 @@ namespace ELRETRA.Tests
     /// </summary>
     static class ServiceHosts
     {
-        static readonly List<ServiceHost> hosts = OnOwnThread(Program.OpenHosts);
+        static readonly List<ServiceHost> hosts = OpenHosts();
+
+        static List<ServiceHost> OpenHosts()
+        {
+            // a two-way callback holds a service thread until its send timeout on Mono (its reply
+            // never arrives), so the thread pool must not wait to add threads
+            ThreadPool.SetMinThreads(32, 32);
+            return OnOwnThread(Program.OpenHosts);
+        }
 
         /// <summary>
         /// Mono's NetTcpBinding opens each channel factory and listener inside a TransactionScope that
