@@ -13,7 +13,7 @@ namespace ELRETRA.Tests
     public class ImageTransferServiceTests : IDisposable
     {
         readonly string folder = Path.GetFullPath(ConfigurationManager.AppSettings["picpath"]);
-        readonly IImageTransfer client = ServiceHosts.OnOwnThread(() => new ChannelFactory<IImageTransfer>(new NetTcpBinding(SecurityMode.None), ServiceHosts.Address(typeof(IImageTransfer))).CreateChannel());
+        readonly IImageTransfer client = ServiceHosts.OpenChannel(() => new ChannelFactory<IImageTransfer>(new NetTcpBinding(SecurityMode.None), ServiceHosts.Address(typeof(IImageTransfer))).CreateChannel());
 
         static byte[] Picture(ImageFormat format)
         {

@@ -26,19 +26,28 @@ namespace ELRETRA.Tests
         [Fact]
         public void RushRegistersEachNameOnce()
         {
-            string first = ServiceHosts.UniqueName("rush"), second = ServiceHosts.UniqueName("rush");
-            using (MessengerClient a = new MessengerClient())
-            using (MessengerClient b = new MessengerClient())
-            using (MessengerClient again = new MessengerClient())
-            using (MessengerClient admin = new MessengerClient())
+            // more clients online at once than Mono's default service throttle lets in
+            List<string> names = Enumerable.Range(0, 12).Select(i => ServiceHosts.UniqueName("rush")).ToList();
+            List<MessengerClient> clients = names.Select(name => new MessengerClient()).ToList();
+            try
             {
-                Assert.Equal(new List<string> { first }, a.Channel.rush(first, "", ""));
-                Assert.Equal(new List<string> { second }, b.Channel.rush(second, "", ""));
-                Assert.Equal(new List<string> { "PubNoExits" }, again.Channel.rush(first, "", ""));
-                List<string> online = admin.Channel.rush("Administator", "", "");
-                Assert.Contains(first, online);
-                Assert.Contains(second, online);
-                Assert.Contains("Administator", online);
+                for (int i = 0; i < names.Count; i++)
+                {
+                    Assert.Equal(new List<string> { names[i] }, clients[i].Channel.rush(names[i], "", ""));
+                }
+
+                using (MessengerClient again = new MessengerClient())
+                using (MessengerClient admin = new MessengerClient())
+                {
+                    Assert.Equal(new List<string> { "PubNoExits" }, again.Channel.rush(names[0], "", ""));
+                    List<string> online = admin.Channel.rush("Administator", "", "");
+                    Assert.Subset(new HashSet<string>(online), new HashSet<string>(names));
+                    Assert.Contains("Administator", online);
+                }
+            }
+            finally
+            {
+                clients.ForEach(client => client.Dispose());
             }
         }
 
@@ -87,31 +96,25 @@ namespace ELRETRA.Tests
                 { "sendwxpaynotify", (c, from, to) => c.sendwxpaynotify(from, to, "text", DateTime.Now) },
             };
             string target = ServiceHosts.UniqueName("target");
-            var senders = sends.Keys.ToDictionary(key => key, key => new MessengerClient());
-            var pending = new List<Task>();
             using (MessengerClient targetClient = new MessengerClient())
             {
                 targetClient.Channel.rush(target, "", "");
                 foreach (var send in sends)
                 {
-                    IMessenger sender = senders[send.Key].Channel;
-                    string name = ServiceHosts.UniqueName("sender");
-                    Assert.Equal(send.Key == "sendvipgift" ? ",PubNoOnLine" : "PubNoOnLine", send.Value(sender, name, "offline"));
-                    Assert.Equal(send.Key == "sendmsg" ? null : name + "没有登录", send.Value(sender, name, target));
+                    using (MessengerClient senderClient = new MessengerClient())
+                    {
+                        IMessenger sender = senderClient.Channel;
+                        string name = ServiceHosts.UniqueName("sender");
+                        Assert.Equal(send.Key == "sendvipgift" ? ",PubNoOnLine" : "PubNoOnLine", send.Value(sender, name, "offline"));
+                        Assert.Equal(send.Key == "sendmsg" ? null : name + "没有登录", send.Value(sender, name, target));
 
-                    sender.rush(name, "", "");
-                    // Mono's server never gets a two-way callback's reply, so only the delivery is checked;
-                    // the call ends at the service's send timeout
-                    pending.Add(Task.Factory.StartNew(() => send.Value(sender, name, target), TaskCreationOptions.LongRunning));
-                    Assert.Equal(send.Key + " " + name + " " + target + " text now", targetClient.NextCallback());
+                        sender.rush(name, "", "");
+                        // Mono's server never gets a two-way callback's reply, so only the delivery is
+                        // checked; the call is left to end at its send timeout
+                        Task.Factory.StartNew(() => send.Value(sender, name, target), TaskCreationOptions.LongRunning);
+                        Assert.Equal(send.Key + " " + name + " " + target + " text now", targetClient.NextCallback());
+                    }
                 }
-
-                Task.WaitAll(pending.Select(call => call.ContinueWith(ended => { })).ToArray(), TimeSpan.FromMinutes(2));
-            }
-
-            foreach (MessengerClient sender in senders.Values)
-            {
-                sender.Dispose();
             }
         }
 
@@ -173,8 +176,7 @@ namespace ELRETRA.Tests
                 opened.Open();
                 return opened;
             });
-            IDuplexSessionChannel channel = factory.CreateChannel(address);
-            channel.Open();
+            IDuplexSessionChannel channel = ServiceHosts.OpenChannel(() => factory.CreateChannel(address));
             XNamespace ns = "http://www.vendor.example/";
             XElement body = new XElement(ns + "Divide", new XElement(ns + "x", 1), new XElement(ns + "y", 0));
             Message request = Message.CreateMessage(MessageVersion.Soap12WSAddressing10, "http://www.vendor.example/IMessenger/Divide", body.CreateReader());

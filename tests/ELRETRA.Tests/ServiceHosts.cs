@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
-using System.Threading;
 using System.Threading.Tasks;
 using ELRETRA.WcfServices.Service.Interface;
 using Xunit;
@@ -15,15 +14,7 @@ namespace ELRETRA.Tests
     /// </summary>
     static class ServiceHosts
     {
-        static readonly List<ServiceHost> hosts = OpenHosts();
-
-        static List<ServiceHost> OpenHosts()
-        {
-            // a two-way callback holds a service thread until its send timeout on Mono (its reply
-            // never arrives), so the thread pool must not wait to add threads
-            ThreadPool.SetMinThreads(32, 32);
-            return OnOwnThread(Program.OpenHosts);
-        }
+        static readonly List<ServiceHost> hosts = OnOwnThread(Program.OpenHosts);
 
         /// <summary>
         /// Mono's NetTcpBinding opens each channel factory and listener inside a TransactionScope that
@@ -34,6 +25,34 @@ namespace ELRETRA.Tests
         public static T OnOwnThread<T>(Func<T> open)
         {
             return Task.Factory.StartNew(open, TaskCreationOptions.LongRunning).Result;
+        }
+
+        /// <summary>
+        /// Creates a client channel and opens it, each on a thread of its own. Mono's listener drops a
+        /// connection that it takes while it closes another session's channel (it reads that disposed
+        /// socket's RemoteEndPoint), and a Mono client then waits for its preamble's answer with no
+        /// timeout: an open that has not ended in 10 s is given up and tried on a new connection.
+        /// </summary>
+        public static T OpenChannel<T>(Func<T> create)
+        {
+            for (int attempt = 1; ; attempt++)
+            {
+                T channel = OnOwnThread(create);
+                Task open = Task.Factory.StartNew(((ICommunicationObject)channel).Open, TaskCreationOptions.LongRunning);
+                try
+                {
+                    if (open.Wait(TimeSpan.FromSeconds(10)))
+                    {
+                        return channel;
+                    }
+                }
+                catch (AggregateException) when (attempt < 3)
+                {
+                }
+
+                ((ICommunicationObject)channel).Abort();
+                Assert.True(attempt < 3, "the service took no session");
+            }
         }
 
         public static EndpointAddress Address(Type contract)
@@ -60,12 +79,7 @@ namespace ELRETRA.Tests
         {
             // opened here: on Mono, a duplex channel left to open on its first call can hang when
             // another client opened first
-            Channel = ServiceHosts.OnOwnThread(() =>
-            {
-                IMessenger channel = new DuplexChannelFactory<IMessenger>(new InstanceContext(this), new NetTcpBinding(SecurityMode.None), ServiceHosts.Address(typeof(IMessenger))).CreateChannel();
-                ((ICommunicationObject)channel).Open();
-                return channel;
-            });
+            Channel = ServiceHosts.OpenChannel(() => new DuplexChannelFactory<IMessenger>(new InstanceContext(this), new NetTcpBinding(SecurityMode.None), ServiceHosts.Address(typeof(IMessenger))).CreateChannel());
         }
 
         public string NextCallback()
