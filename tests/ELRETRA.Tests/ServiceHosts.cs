@@ -77,8 +77,6 @@ namespace ELRETRA.Tests
 
         public MessengerClient()
         {
-            // opened here: on Mono, a duplex channel left to open on its first call can hang when
-            // another client opened first
             Channel = ServiceHosts.OpenChannel(() => new DuplexChannelFactory<IMessenger>(new InstanceContext(this), new NetTcpBinding(SecurityMode.None), ServiceHosts.Address(typeof(IMessenger))).CreateChannel());
         }
 
