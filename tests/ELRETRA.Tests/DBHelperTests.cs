@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.OracleClient;
+using System.Data.SqlClient;
 using System.IO;
 using System.Text;
 using ELRETRA.Software.Common.DataAccess;
@@ -89,6 +90,29 @@ namespace ELRETRA.Tests
             Assert.Equal(ConnectionState.Closed, connection.State);
             DataSet dataSet = DBHelper.ExecuteDataset(connection, CommandType.Text, "select * from dbh_own");
             Assert.Equal(2, dataSet.Tables[0].Rows.Count);
+
+            // a procedure's return value arrives when its reader closes
+            DBHelper.ExecuteNonQuery(connection, CommandType.Text, "create procedure dbh_rows as select id from dbh_own");
+            IDataParameter status = DBHelper.CreateParameter("status", null);
+            status.Direction = ParameterDirection.ReturnValue;
+            using (IDataReader reader = DBHelper.ExecuteReader(connection, CommandType.StoredProcedure, "dbh_rows", status))
+            {
+                Assert.True(reader.Read());
+            }
+
+            Assert.Equal(0, status.Value);
+
+            // a caller's own connection, before any other member of DBHelper runs
+            AppDomain domain = AppDomain.CreateDomain("first use", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            domain.DoCallBack(CountOnOwnSqlConnection);
+            Assert.Equal(2, domain.GetData("result"));
+            AppDomain.Unload(domain);
+        }
+
+        private static void CountOnOwnSqlConnection()
+        {
+            SqlConnection connection = new SqlConnection(SqlServerDatabase.GetConnectString("127.0.0.1", "1433", "ELRETRA", "sa", "sa", "tests"));
+            AppDomain.CurrentDomain.SetData("result", DBHelper.ExecuteScalar(connection, CommandType.Text, "select count(1) from dbh_own"));
         }
 
         [Fact]

@@ -25,15 +25,18 @@ namespace ELRETRA.Tests
         [Fact]
         public void TestConnectDBFailsAndLogsOnWrongPassword()
         {
-            Assert.True(MySqlDatabase.TestConnectDB(null));
+            string good = MySqlDatabase.GetConnectStringIni();
+            Assert.True(MySqlDatabase.TestConnectDB(good));
 
             TestConfig.WriteConfigIni(TestConfig.MariaDb.Replace("Pwd=", "Pwd=" + Security.EncryptDES("mysql", "YOUR_DES_KEY")));
-            Assert.True(MySqlDatabase.TestConnectDB(null));
+            Assert.True(MySqlDatabase.TestConnectDB(MySqlDatabase.GetConnectStringIni()));
 
+            // the string given is tested, not the one that Config.ini names
             long logLength = TestConfig.LogLength();
-            TestConfig.WriteConfigIni(TestConfig.MariaDb.Replace("Pwd=", "Pwd=" + Security.EncryptDES("wrong", "YOUR_DES_KEY")));
-            Assert.False(MySqlDatabase.TestConnectDB(null));
+            Assert.False(MySqlDatabase.TestConnectDB(good.Replace("Password=mysql", "Password=wrong")));
             Assert.Contains("MySqlException", TestConfig.LogSince(logLength));
+            TestConfig.WriteConfigIni(TestConfig.MariaDb.Replace("Pwd=", "Pwd=" + Security.EncryptDES("wrong", "YOUR_DES_KEY")));
+            Assert.True(MySqlDatabase.TestConnectDB(good));
         }
 
         [Fact]

@@ -381,7 +381,12 @@ namespace ELRETRA.Software.Common.DataAccess
             }
             finally
             {
-                DisposeCommand(cmd);
+                // Output and return values are filled in when the reader closes, so a command that
+                // has such parameters keeps them
+                if (commandParameters == null || Array.TrueForAll(commandParameters, p => p == null || p.Direction == ParameterDirection.Input))
+                {
+                    DisposeCommand(cmd);
+                }
             }
         }
 

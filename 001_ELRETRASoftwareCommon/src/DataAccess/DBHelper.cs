@@ -103,6 +103,7 @@ namespace ELRETRA.Software.Common.DataAccess
         /// <returns>结果数据集</returns>
         public static DataSet ExecuteDataset(IDbConnection connection, CommandType commandType, string commandText, params IDataParameter[] commandParameters)
         {
+            InitHelper();
             return m_AdoHelper.ExecuteDataset(connection, commandType, commandText, commandParameters);
         }
 
@@ -116,6 +117,7 @@ namespace ELRETRA.Software.Common.DataAccess
         /// <returns>结果数据集</returns>
         public static DataSet ExecuteDataset(IDbTransaction trans, CommandType commandType, string commandText, params IDataParameter[] commandParameters)
         {
+            InitHelper();
             return m_AdoHelper.ExecuteDataset(trans, commandType, commandText, commandParameters);
         }
 
@@ -129,6 +131,7 @@ namespace ELRETRA.Software.Common.DataAccess
         /// <returns>执行命令所影响的行数</returns>
         public static int ExecuteNonQuery(IDbConnection connection, CommandType commandType, string commandText, params IDataParameter[] commandParameters)
         {
+            InitHelper();
             return m_AdoHelper.ExecuteNonQuery(connection, commandType, commandText, commandParameters);
         }
 
@@ -142,6 +145,7 @@ namespace ELRETRA.Software.Common.DataAccess
         /// <returns>执行命令所影响的行数</returns>
         public static int ExecuteNonQuery(IDbTransaction trans, CommandType commandType, string commandText, params IDataParameter[] commandParameters)
         {
+            InitHelper();
             return m_AdoHelper.ExecuteNonQuery(trans, commandType, commandText, commandParameters);
         }
 
@@ -155,6 +159,7 @@ namespace ELRETRA.Software.Common.DataAccess
         /// <returns>包含结果的数据阅读器</returns>
         public static IDataReader ExecuteReader(IDbConnection connection, CommandType commandType, string commandText, params IDataParameter[] commandParameters)
         {
+            InitHelper();
             return m_AdoHelper.ExecuteReader(connection, commandType, commandText, commandParameters);
         }
 
@@ -168,6 +173,7 @@ namespace ELRETRA.Software.Common.DataAccess
         /// <returns>包含结果的数据阅读器</returns>
         public static IDataReader ExecuteReader(IDbTransaction trans, CommandType commandType, string commandText, params IDataParameter[] commandParameters)
         {
+            InitHelper();
             return m_AdoHelper.ExecuteReader(trans, commandType, commandText, commandParameters);
         }
 
@@ -181,6 +187,7 @@ namespace ELRETRA.Software.Common.DataAccess
         /// <returns>结果集的第一行第一单元</returns>
         public static object ExecuteScalar(IDbConnection connection, CommandType commandType, string commandText, params IDataParameter[] commandParameters)
         {
+            InitHelper();
             return m_AdoHelper.ExecuteScalar(connection, commandType, commandText, commandParameters);
         }
 
@@ -194,6 +201,7 @@ namespace ELRETRA.Software.Common.DataAccess
         /// <returns>结果集的第一行第一单元</returns>
         public static object ExecuteScalar(IDbTransaction trans, CommandType commandType, string commandText, params IDataParameter[] commandParameters)
         {
+            InitHelper();
             return m_AdoHelper.ExecuteScalar(trans, commandType, commandText, commandParameters);
         }
 

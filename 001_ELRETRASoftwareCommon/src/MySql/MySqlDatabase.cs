@@ -57,7 +57,7 @@ namespace ELRETRA.Software.Common.MySql
             {
                 try
                 {
-                    conn.ConnectionString = GetConnectStringIni();
+                    conn.ConnectionString = constr;
                     conn.Open();
                     return true;
                 }
