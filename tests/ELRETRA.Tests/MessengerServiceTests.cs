@@ -121,9 +121,12 @@ namespace ELRETRA.Tests
         [Fact]
         public void GushAndForcequitTakeNameOffReconnectPutsItBack()
         {
+            string listenerName = ServiceHosts.UniqueName("listener");
             using (MessengerClient target = new MessengerClient())
             using (MessengerClient other = new MessengerClient())
+            using (MessengerClient listener = new MessengerClient())
             {
+                listener.Channel.rush(listenerName, "", "");
                 foreach (bool force in new[] { false, true })
                 {
                     string name = ServiceHosts.UniqueName("quit");
@@ -131,10 +134,14 @@ namespace ELRETRA.Tests
                     Assert.Null(other.Channel.sendmsg("unregistered", name, "x", DateTime.Now));
                     if (force)
                     {
+                        // only the session that registered the name can force it out
                         using (MessengerClient admin = new MessengerClient())
                         {
-                            Assert.True(admin.Channel.forcequit(name));
+                            Assert.False(admin.Channel.forcequit(name));
                         }
+
+                        Assert.Null(other.Channel.sendmsg("unregistered", name, "x", DateTime.Now));
+                        Assert.True(target.Channel.forcequit(name));
                     }
                     else
                     {
@@ -146,6 +153,10 @@ namespace ELRETRA.Tests
                     Assert.True(other.Channel.reconnect(name));
                     Assert.Null(other.Channel.sendmsg("unregistered", name, "x", DateTime.Now));
                     Assert.Equal("unregistered没有登录", other.Channel.sendwxpaynotify("unregistered", name, "x", DateTime.Now));
+
+                    // the reconnected session speaks under its name
+                    other.Channel.notice("back");
+                    Assert.Equal("notice " + name + " back", listener.NextCallback());
                 }
             }
         }

@@ -7,6 +7,7 @@ namespace AssemblyResolving
     using Bootstrapping;
     using System.Collections;
     using System.IO;
+    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Loads referenced assemblies from manifest resources of this assembly when normal probing
@@ -39,6 +40,7 @@ namespace AssemblyResolving
             new EmbeddedAssemblyResolver();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private System.Reflection.Assembly OnAssemblyResolve(Object sender,System.ResolveEventArgs args)
         {
             // Created lazily on first resolve; the cache lives per instance, so only the single

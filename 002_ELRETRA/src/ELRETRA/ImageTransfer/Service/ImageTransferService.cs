@@ -69,9 +69,10 @@ namespace ELRETRA.ImageTransfer.Service
 
                     //保存图片
                     img.Save(file,ImageFormat.Jpeg);
+                    img.Dispose();
 
                     //删除临时图
-                    if (File.Exists(orgfile))
+                    if (File.Exists(orgfile) && orgfile != file)
                     {
                         File.Delete(orgfile);
                     }

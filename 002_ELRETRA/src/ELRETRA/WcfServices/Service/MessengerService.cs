@@ -259,7 +259,7 @@ namespace ELRETRA.WcfServices.Service
                     {
                         return new List<string> {"CommandPubNoOrUserPassError" };
                     }
-                    if (value.Length != 32)
+                    if (value.Length != 32 && !ProxyList.Keys.Contains(value))
                     {
                         wkmonitorEntity wkm = new wkmonitorEntity();
                         MEClientMonitorService cms = new MEClientMonitorService();
@@ -333,11 +333,11 @@ namespace ELRETRA.WcfServices.Service
         {
             try
             {
-                bcrushEvent -= bcrushEventFunction;
-                bcnoticeEvent -= bcnoticeEventFunction;
-
                 if (ProxyList.Keys.Contains(name))
                 {
+                    MessengerService target = (MessengerService)ProxyList[name].Target;
+                    bcrushEvent -= target.bcrushEventFunction;
+                    bcnoticeEvent -= target.bcnoticeEventFunction;
                     lock (ProxyList)
                     {
                         ProxyList.Remove(name);
@@ -397,6 +397,8 @@ namespace ELRETRA.WcfServices.Service
             try
             {
                 int ln = 0;
+                Name = value;
+                OperationContext.Current.Channel.Closing += new EventHandler(Channel_Closing);
 
                 if (bcnoticeEvent == null)
                 {
@@ -447,7 +449,7 @@ namespace ELRETRA.WcfServices.Service
 
                 if (!ProxyWxPayNotifyList.Keys.Contains(value))
                 {
-                    lock (ProxyList)
+                    lock (ProxyWxPayNotifyList)
                     {
                         ProxyWxPayNotifyList.Add(value, bcsendwxpaynotifyFunction);
                     }
@@ -519,6 +521,11 @@ namespace ELRETRA.WcfServices.Service
         {
             try
             {
+                // a session takes only the name that it registered off the lists
+                if (pub_no != Name)
+                {
+                    return false;
+                }
 
                 if (ProxyList.Keys.Contains(pub_no))
                 {
@@ -735,6 +742,8 @@ namespace ELRETRA.WcfServices.Service
         {
             try
             {
+                bcnoticeEvent -= bcnoticeEventFunction;
+                bcrushEvent -= bcrushEventFunction;
                 if (ProxyList.Keys.Contains(this.Name))
                 {
                     lock (ProxyList)
