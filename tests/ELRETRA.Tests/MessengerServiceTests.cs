@@ -154,9 +154,10 @@ namespace ELRETRA.Tests
                     Assert.Null(other.Channel.sendmsg("unregistered", name, "x", DateTime.Now));
                     Assert.Equal("unregistered没有登录", other.Channel.sendwxpaynotify("unregistered", name, "x", DateTime.Now));
 
-                    // the reconnected session speaks under its name
+                    // the reconnected session speaks under its name and hears notices again
                     other.Channel.notice("back");
                     Assert.Equal("notice " + name + " back", listener.NextCallback());
+                    Assert.Equal("notice " + name + " back", other.NextCallback());
                 }
             }
         }

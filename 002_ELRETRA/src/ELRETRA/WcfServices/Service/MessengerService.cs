@@ -400,11 +400,11 @@ namespace ELRETRA.WcfServices.Service
                 Name = value;
                 OperationContext.Current.Channel.Closing += new EventHandler(Channel_Closing);
 
-                if (bcnoticeEvent == null)
+                if (bcnoticeEvent == null || !bcnoticeEvent.GetInvocationList().Contains(new usernotice(bcnoticeEventFunction)))
                 {
                     bcnoticeEvent += bcnoticeEventFunction;
                 }
-                if (bcrushEvent == null)
+                if (bcrushEvent == null || !bcrushEvent.GetInvocationList().Contains(new userrush(bcrushEventFunction)))
                 {
                     bcrushEvent += bcrushEventFunction;
                 }
