@@ -27,7 +27,7 @@ start_mariadb() {
 start_standin() {
     dotnet build -c Release -v q stubs/SqlServerStub
     rm -f "$1"
-    dotnet stubs/SqlServerStub/bin/Release/net10.0/SqlServerStub.dll 1433 "$1" sa sa 002_ELRETRA/schema.sql &
+    dotnet stubs/SqlServerStub/bin/Release/net10.0/SqlServerStub.dll 1433 "$1" sa sa ELRETRA/schema.sql &
     STANDIN=$!
     trap 'kill $STANDIN' EXIT
     for _ in $(seq 100); do

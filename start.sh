@@ -3,7 +3,7 @@
 source "$(dirname "$0")/common.sh"
 install_packages mono-complete libgdiplus mariadb-server
 start_mariadb
-dotnet build -c Release 002_ELRETRA
-start_standin 002_ELRETRA/bin/Release/net48/ELRETRA.db
-cd 002_ELRETRA/bin/Release/net48
+dotnet build -c Release ELRETRA
+start_standin ELRETRA/bin/Release/net48/ELRETRA.db
+cd ELRETRA/bin/Release/net48
 mono ELRETRA.exe
