@@ -305,7 +305,6 @@ namespace ELRETRA.WcfServices.Service
                 OperationContext.Current.OperationCompleted += new EventHandler(Channel_Opened);
                 OperationContext.Current.Channel.Closing += new EventHandler(Channel_Closing);
 
-                li = new List<string>();
                 if (value == "Administator")
                 {
                     return ProxyList.Keys.ToList<string>();
@@ -396,7 +395,6 @@ namespace ELRETRA.WcfServices.Service
         {
             try
             {
-                int ln = 0;
                 Name = value;
                 OperationContext.Current.Channel.Closing += new EventHandler(Channel_Closing);
 
@@ -414,7 +412,6 @@ namespace ELRETRA.WcfServices.Service
                     {
                         ProxyList.Add(value, bcsendmsgFunction);
                     }
-                    ln = 1;
                 }
 
                 if (!ProxyOrderFoodList.Keys.Contains(value))
@@ -423,8 +420,6 @@ namespace ELRETRA.WcfServices.Service
                     {
                         ProxyOrderFoodList.Add(value, bcsendorderfoodFunction);
                     }
-                    ln = 2;
-
                 }
 
                 if (!ProxyWcyReserveList.Keys.Contains(value))
@@ -433,8 +428,6 @@ namespace ELRETRA.WcfServices.Service
                     {
                         ProxyWcyReserveList.Add(value, bcsendwcyreserveFunction);
                     }
-                    ln = 3;
-
                 }
 
                 if (!ProxyVipGiftList.Keys.Contains(value))
@@ -443,8 +436,6 @@ namespace ELRETRA.WcfServices.Service
                     {
                         ProxyVipGiftList.Add(value, bcsendvipgiftFunction);
                     }
-                    ln = 4;
-
                 }
 
                 if (!ProxyWxPayNotifyList.Keys.Contains(value))
@@ -453,8 +444,6 @@ namespace ELRETRA.WcfServices.Service
                     {
                         ProxyWxPayNotifyList.Add(value, bcsendwxpaynotifyFunction);
                     }
-                    ln = 5;
-
                 }
                 return true;
             }
