@@ -50,9 +50,9 @@ namespace ELRETRA.ImageTransfer.Service
                 //获取图片保存路径
                 string basePath = ConfigurationManager.AppSettings[WXModel.imgEntity.picpath_par_name];
                 filepath = basePath + puborgid;
-                orgfile=filepath+ WXModel.imgEntity.picture_path_split_code +orgpicname +".jpg";
+                orgfile=filepath+ WXModel.imgEntity.picture_path_split_code +orgpicname + WXModel.imgEntity.picture_define_form;
                 //获取图片所省略路径的文件名
-                string file = filepath + WXModel.imgEntity.picture_path_split_code + picturename + ".jpg";
+                string file = filepath + WXModel.imgEntity.picture_path_split_code + picturename + WXModel.imgEntity.picture_define_form;
 
                 if (!IsUnderBase(basePath, filepath) || !IsUnderBase(basePath, orgfile) || !IsUnderBase(basePath, file))
                 {
