@@ -59,10 +59,10 @@ namespace AssemblyResolving
                           MD5CryptoServiceProvider();
                         // The resource name is the prefix plus the Base64 MD5 of the UTF-16 short
                         // name, so an embedded file must be named with the same hash to be found.
-                        byte[] hashed_name = System.Text.Encoding.Unicode.GetBytes(GetShortName(args.Name.Trim()));
-                        string res_data="ELRETRA.ImageTransfer.Service.Interface.module."+Convert.ToBase64String(md5.ComputeHash(
-                           hashed_name));
-                       Stream input=typeof(EmbeddedAssemblyResolver).Assembly.GetManifestResourceStream(res_data);
+                        byte[] nameBytes = System.Text.Encoding.Unicode.GetBytes(GetShortName(args.Name.Trim()));
+                        string resourceName="ELRETRA.ImageTransfer.Service.Interface.module."+Convert.ToBase64String(md5.ComputeHash(
+                           nameBytes));
+                       Stream input=typeof(EmbeddedAssemblyResolver).Assembly.GetManifestResourceStream(resourceName);
 
                         if (input != null)
                         {
@@ -95,14 +95,14 @@ namespace AssemblyResolving
                 }
             }
             string assemblyName = "";
-            string ass;
+            string shortName;
             Assembly result = null;
             try
             {
                 assemblyName = args.Name.Trim();
-                ass=GetShortName(assemblyName);
-                if (loadedAssemblies[ass] != null)
-                    result = (Assembly)loadedAssemblies[ass];
+                shortName=GetShortName(assemblyName);
+                if (loadedAssemblies[shortName] != null)
+                    result = (Assembly)loadedAssemblies[shortName];
             }
             catch 
             { 
