@@ -337,9 +337,9 @@ namespace ELRETRA.Software.Common.SqlServer
         /// <summary>
         /// 执行存储过程，返回的操作是否成功
         /// </summary>
-        /// <param name="productName"></param>
+        /// <param name="procedureName"></param>
         /// <param name="collection"></param>
-        public static bool ExecuteProductNonQuery(string productName, ICollection<SqlParameter> collection)
+        public static bool ExecuteProductNonQuery(string procedureName, ICollection<SqlParameter> collection)
         {
             //返回操作状况
             int result = -1;
@@ -349,7 +349,7 @@ namespace ELRETRA.Software.Common.SqlServer
                 //打开连接
                 conn.Open();
                 //创建执行语句对象
-                SqlCommand cmd = new SqlCommand(productName, conn);
+                SqlCommand cmd = new SqlCommand(procedureName, conn);
                 //开启事务
                 SqlTransaction transcation = conn.BeginTransaction(System.Data.IsolationLevel.ReadUncommitted);
                 // No CommandTimeout is set on this command, so the 48-hour value does not apply
@@ -472,7 +472,7 @@ namespace ELRETRA.Software.Common.SqlServer
         /// Same as ExecuteProductNonQuery but with no transaction and with the 48-hour timeout, so
         /// each statement inside the procedure commits according to the procedure's own logic.
         /// </summary>
-        public static bool ExecuteProdNonQuery(string productName, ICollection<SqlParameter> collection)
+        public static bool ExecuteProdNonQuery(string procedureName, ICollection<SqlParameter> collection)
         {
             //返回状况
             int result = -1;
@@ -482,7 +482,7 @@ namespace ELRETRA.Software.Common.SqlServer
                 //打开连接
                 conn.Open();
                 //创建执行语句对象
-                SqlCommand cmd = new SqlCommand(productName, conn);
+                SqlCommand cmd = new SqlCommand(procedureName, conn);
                 cmd.CommandTimeout = _CommandTimeOut;
                 cmd.CommandType = CommandType.StoredProcedure;
                 if (collection != null && collection.Count > 0)
